@@ -1,0 +1,258 @@
+using System.Drawing;
+using Dratara.Domain.Common;
+using Dratara.Infrastructure.Communication.Epso3Net.Views;
+using Dratara.Infrastructure.Communication.DeviceBus.Objects;
+using Dratara.Infrastructure.Utils.Extensions;
+
+namespace Dratara.Infrastructure.VirtualController.RacsNet
+{
+    /// <summary>
+    /// Every write from this class goes to the object's "SV" property on the parent device,
+    /// addressed by Info.Index.
+    /// </summary>
+    public class Display : EpsoDeviceObject, IDisplay
+    {
+        #region .ctor
+
+        public Display(IEpsoObjectView internalDeviceObject, IEpsoDeviceView parentDevice)
+            : base(internalDeviceObject, parentDevice)
+        {
+        }
+
+        #endregion
+
+        #region IDisplay Members
+
+        public void SetLineText(int lineNumber, string text)
+        {
+            var epsoValue = "@{0}{1}".FormatWith(lineNumber, text);
+            SetObjectProperty(epsoValue);
+        }
+
+        public void SetLineText(int lineNumber, string text, Color textColor)
+        {
+            var textBuilder = new System.Text.StringBuilder();
+
+            // Color.Empty adds no colour command, so the line keeps whatever text colour the
+            // display already has.
+            if (textColor != Color.Empty)
+            {
+                var setColorCommand = DisplayCommands.CreateSetTextColorCommand(textColor);
+                textBuilder.Append(setColorCommand);
+                textBuilder.Append("|");
+            }
+
+            var epsoValue = "@{0}{1}".FormatWith(lineNumber, text);
+            textBuilder.Append(epsoValue);
+
+            var epsoStr = textBuilder.ToString();
+
+            SetObjectProperty(epsoStr);
+        }
+
+        public void SetLineText(int lineNumber, string text, Color textColor, Color backColor)
+        {
+            var textBuilder = new System.Text.StringBuilder();
+
+            if (textColor != Color.Empty)
+            {
+                var setColorCommand = DisplayCommands.CreateSetTextColorCommand(textColor);
+                textBuilder.Append(setColorCommand);
+                textBuilder.Append("|");
+            }
+
+            // The background is tested against Black, not Empty. Black is never sent, so the
+            // display keeps its current background.
+            if (backColor != Color.Black)
+            {
+                var setColorCommand = DisplayCommands.CreateSetBackColorCommand(backColor);
+                textBuilder.Append(setColorCommand);
+                textBuilder.Append("|");
+            }
+
+            var epsoValue = "@{0}{1}".FormatWith(lineNumber, text);
+            textBuilder.Append(epsoValue);
+
+            var epsoStr = textBuilder.ToString();
+
+            SetObjectProperty(epsoStr);
+        }
+
+        public void SetTextColor(Color color)
+        {
+            var epsoValue = DisplayCommands.CreateSetTextColorCommand(color);
+            SetObjectProperty(epsoValue);
+        }
+
+        public void SetBackColor(Color color)
+        {
+            var epsoValue = DisplayCommands.CreateSetBackColorCommand(color);
+            SetObjectProperty(epsoValue);
+        }
+
+        public void ClearText()
+        {
+            var epsoValue = DisplayCommands.CreateClearTextCommand();
+            SetObjectProperty(epsoValue);
+        }
+
+        public void SetText(DisplayText text)
+        {
+            // Each piece from SplitCommand goes out as its own SV write, in order. A failed piece
+            // is only logged and the remaining pieces are still sent. A null text throws here.
+            var commands = text.ToString().SplitCommand(128);
+            commands.ForEach(SetObjectProperty);
+        }
+
+        #endregion
+
+        #region Privates
+
+        /// <summary>
+        /// Failure is logged and never thrown, so callers cannot tell whether the write reached the
+        /// device.
+        /// </summary>
+        private void SetObjectProperty(string value)
+        {
+            // The value goes by ref and, after a failed write, holds the error text. The sent
+            // value is kept aside so both log lines can show it.
+            var copyValue = value.Clone().ToString();
+            if (ParentDevice.SetObjectProperty(Info.Index, "SV", ref value))
+            {
+                LogTrace(copyValue);
+            }
+            else
+            {
+                LogError(copyValue, value);
+            }
+        }
+
+        private void LogTrace(string value)
+        {
+            Logger.Trace("{0}:Display success: {1}".FormatWith(this, value));
+        }
+
+        private void LogError(string value, string error)
+        {
+            Logger.Error("{0}:Display error: {1}. Error: {2}".FormatWith(this, value, error));
+        }
+
+        #endregion
+    }
+
+    public class Input:EpsoDeviceObject, IInput
+    {
+        #region .ctor
+
+        public Input(IEpsoObjectView innerObject, IEpsoDeviceView parentDevice)
+            : base(innerObject, parentDevice)
+        {
+        }
+
+        #endregion
+    }
+
+    public class Keypad : EpsoDeviceObject, IKeypad
+    {
+        #region .ctor
+
+        public Keypad(IEpsoObjectView innerObject, IEpsoDeviceView parentDevice)
+            : base(innerObject, parentDevice)
+        {
+        }
+
+        #endregion
+    }
+
+    public class Led : Output, ILed
+    {
+        #region .ctor
+
+        public Led(IEpsoObjectView innerObject, IEpsoDeviceView parentDevice)
+            : base(innerObject, parentDevice)
+        {
+        }
+
+        #endregion
+
+        #region ILed Members
+
+        public void StartPulse()
+        {
+            // On failure the device call replaces this value with the error text, which is what
+            // the error log prints.
+            var epsoValue = "PULSING";
+
+            Logger.Trace("{0}: Start blink: PU".FormatWith(this));
+
+            if (ParentDevice.SetObjectProperty(Info.Index, "SV", ref epsoValue))
+            {
+                Logger.Trace("{0}: Start blink success: PU".FormatWith(this));
+            }
+            else
+            {
+                Logger.Error("{0}: Start blink error: PU. Error: {1}".FormatWith(this, epsoValue));
+            }
+        }
+
+        /// <summary>
+        /// There is no separate stop value; the LED is written "0" like any other output.
+        /// </summary>
+        public void StopPulse()
+        {
+            SwitchOff();
+        }
+
+        #endregion
+    }
+
+    public class Output:EpsoDeviceObject, IOutput
+    {
+        #region .ctor
+
+        public Output(IEpsoObjectView innerObject, IEpsoDeviceView parentDevice)
+            : base(innerObject, parentDevice)
+        {
+        }
+
+        #endregion
+
+        #region IOutput Members
+
+        public void SwitchOn(string pattern="", OutputPriority priority=OutputPriority.Normal)
+        {
+            // A null or empty pattern becomes "1". The priority is written as its enum value in
+            // hex, padded to the width of its underlying type. For an int-based enum with value 2,
+            // a null pattern gives "1/00000002".
+            var epsoValue = "{0}/{1:X}".FormatWith(pattern.IsNullOrEmpty() ? "1" : pattern, priority);
+
+            // On failure epsoValue is replaced by the error text, and that text is what gets
+            // logged.
+            if (ParentDevice.SetObjectProperty(Info.Index, "SV", ref epsoValue))
+            {
+                Logger.Trace("{0}: Switch on success".FormatWith(this));
+            }
+            else
+            {
+                Logger.Error("{0}: Switch on error. Error: {1}".FormatWith(this, epsoValue));
+            }
+        }
+
+        public void SwitchOff()
+        {
+            // "0" switches off whatever pattern or priority the last SwitchOn used.
+            var epsoValue = "0";
+
+            if (ParentDevice.SetObjectProperty(Info.Index, "SV", ref epsoValue))
+            {
+                Logger.Trace("{0}: Switch off success".FormatWith(this));
+            }
+            else
+            {
+                Logger.Error("{0}: Switch off error. Error: {1}".FormatWith(this, epsoValue));
+            }
+        }
+
+        #endregion
+    }
+}
