@@ -7,7 +7,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
     /// </summary>
     public interface IOutput : IEpsoDeviceObject
     {
-        void SwitchOn(string pattern = "", OutputPriority priority = OutputPriority.NORMAL);
+        void SwitchOn(string pattern = "", OutputPriority priority = OutputPriority.Normal);
         void SwitchOff();
     }
 }

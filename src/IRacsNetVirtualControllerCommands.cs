@@ -26,7 +26,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         void StopPulse(string address, string objectDescription);
         void SwitchOnLed(string address, string objectDescription);
         void SwitchOffLed(string address, string objectDescription);
-        void SwitchOn(string addressAndPort, string objectDescription, string pattern = "", OutputPriority priority = OutputPriority.NORMAL);
+        void SwitchOn(string addressAndPort, string objectDescription, string pattern = "", OutputPriority priority = OutputPriority.Normal);
         void SwitchOff(string addressAndPort, string objectDescription);
 
         /// <summary>

@@ -382,7 +382,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             get
             {
                 return (
-                        from o in _epsoDevice.Objects.Where(obj => obj.ClassCode == Communication.Epso3Net.Views.ObjectClassCode.Display).ToList()
+                        from o in _epsoDevice.Objects.Where(obj => obj.ClassCode == Communication.Epso3Net.Views.ObjectClassCode.CLS_DISPLAY).ToList()
                         select new Display(o, _epsoDevice)).ToList();
             }
         }
@@ -394,7 +394,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                 // An output whose default function is a buzzer becomes a Buzzer and every other
                 // one an Output, so each output appears exactly once.
                 return (
-                        from o in _epsoDevice.Objects.Where(obj => obj.ClassCode == Communication.Epso3Net.Views.ObjectClassCode.Output).ToList()
+                        from o in _epsoDevice.Objects.Where(obj => obj.ClassCode == Communication.Epso3Net.Views.ObjectClassCode.CLS_OUTPUT).ToList()
                         select !new EpsoObjectFunction(o.DefaultFunction).IsBuzzer() ?
                                 (IOutput)new Output(o, _epsoDevice) :
                                 (IOutput)new Buzzer(o, _epsoDevice)
@@ -411,7 +411,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             {
                 return (
                         from o in _epsoDevice.Objects.Where(
-                            obj => obj.ClassCode == Communication.Epso3Net.Views.ObjectClassCode.Output &&
+                            obj => obj.ClassCode == Communication.Epso3Net.Views.ObjectClassCode.CLS_OUTPUT &&
                                    new EpsoObjectFunction(obj.DefaultFunction).IsLed()).ToList()
                         select new Led(o, _epsoDevice) as ILed).ToList();
             }

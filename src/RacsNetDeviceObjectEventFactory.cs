@@ -34,7 +34,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                     }
 
                     break;
-                case DeviceObjectKind.Reader:
+                case DeviceObjectKind.Cdi:
                     // Same "SV" rule as for inputs, parsed as credential data.
                     if (args.PropertyName.Equals("SV") && !args.Value.IsNullOrEmpty())
                     {

@@ -140,6 +140,86 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         #endregion
     }
 
+    /// <summary>
+    /// An output whose default function is a buzzer. Each signal is one SV write; Buzz writes
+    /// "BUZZ:{time}:{repeat count}" with the time as its enum value.
+    /// </summary>
+    public class Buzzer : Output, IBuzzer
+    {
+        #region .ctor
+
+        public Buzzer(IEpsoObjectView innerObject, IEpsoDeviceView parentDevice)
+            : base(innerObject, parentDevice)
+        {
+        }
+
+        #endregion
+
+        #region IBuzzer Members
+
+        public void Buzz(BuzzTime buzzTime, int repeatCount)
+        {
+            SetSignal("BUZZ:{0:D}:{1}".FormatWith(buzzTime, repeatCount));
+        }
+
+        public void Ok()
+        {
+            SetSignal("OK");
+        }
+
+        public void Error()
+        {
+            SetSignal("ERROR");
+        }
+
+        public void Deny()
+        {
+            SetSignal("DENY");
+        }
+
+        public void Continue()
+        {
+            SetSignal("CONTINUE");
+        }
+
+        #endregion
+
+        private void SetSignal(string epsoValue)
+        {
+            var signal = epsoValue;
+            if (ParentDevice.SetObjectProperty(Info.Index, "SV", ref epsoValue))
+            {
+                Logger.Trace("{0}: Buzz success: {1}".FormatWith(this, signal));
+            }
+            else
+            {
+                Logger.Error("{0}: Buzz error: {1}. Error: {2}".FormatWith(this, signal, epsoValue));
+            }
+        }
+    }
+
+    /// <summary>
+    /// A credential data input (reader).
+    /// </summary>
+    public class Cdi : EpsoDeviceObject
+    {
+        public Cdi(IEpsoObjectView innerObject, IEpsoDeviceView parentDevice)
+            : base(innerObject, parentDevice)
+        {
+        }
+    }
+
+    /// <summary>
+    /// An admin or system object, read and written only through its properties.
+    /// </summary>
+    public class GeneralEpsoDeviceObject : EpsoDeviceObject
+    {
+        public GeneralEpsoDeviceObject(IEpsoObjectView innerObject, IEpsoDeviceView parentDevice)
+            : base(innerObject, parentDevice)
+        {
+        }
+    }
+
     public class Input:EpsoDeviceObject, IInput
     {
         #region .ctor

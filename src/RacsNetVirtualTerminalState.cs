@@ -7,7 +7,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
     /// Base for RacsNet terminal states. Every event defaults to doing nothing, so a state
     /// overrides only the events it reacts to.
     /// </summary>
-    public abstract class RacsNetVirtualTerminalState : VirtualTerminalState, IRacsNetVirtualTerminalEvents
+    public abstract class RacsNetVirtualTerminalState : VirtualTerminalState, IRacsNetVirtualTerminalState
     {
         #region Constructors
 

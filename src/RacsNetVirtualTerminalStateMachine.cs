@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
-using Dratara.Domain.Common.Periodic;
 using Dratara.Infrastructure.Communication.DeviceBus.Objects;
 using Dratara.Infrastructure.Communication.Epso;
 using Dratara.Infrastructure.Licensing.Validation;
