@@ -424,9 +424,14 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
         private void DestroyDeviceListenSlot(string deviceAddress)
         {
-            if (_activeConnections.ContainsKey(deviceAddress))
+            // A restore attempt still running may be replacing the record's manager in
+            // ConnectToDevice, which holds this lock meanwhile.
+            lock (_socketCreationLock)
             {
-                _activeConnections[deviceAddress].Racs4NetManager.DestroyListenSlot();
+                if (_activeConnections.ContainsKey(deviceAddress))
+                {
+                    _activeConnections[deviceAddress].Racs4NetManager.DestroyListenSlot();
+                }
             }
         }
     }
