@@ -186,12 +186,12 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                 catch (Exception e)
                 {
                     // A failing event is logged with its message only, and the loop moves on to
-                    // the next event.
+                    // the next event. An unknown event has no object, so its name reads as empty.
                     Logger.Error("Event processing error. Device: {0}. Event type: {1}. Object: {2}. Value: {3}. Error details: {4}"
                         .FormatWith(
                             ev.Device.Info.Address,
                             ev.EventType,
-                            ev.Object.Info.Name,
+                            ev.Object?.Info.Name,
                             ev.Value,
                             e.Message));
                 }
