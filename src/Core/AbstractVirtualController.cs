@@ -19,14 +19,14 @@ namespace Dratara.Infrastructure.VirtualController.Core
     public abstract class AbstractVirtualController : IVirtualController
     {
         protected readonly IRacsDatabase _database;
-        protected readonly IConfigurationManager ConfigurationManager;
-        protected readonly ILicenseValidator LicenseValidator;
 
+        /// <summary>
+        /// The settings and the licence validator are the controllers' own to use; this base
+        /// needs only the database.
+        /// </summary>
         protected AbstractVirtualController(IRacsDatabase database, IConfigurationManager configurationManager, ILicenseValidator licenseValidator)
         {
             _database = database;
-            ConfigurationManager = configurationManager;
-            LicenseValidator = licenseValidator;
         }
 
         /// <summary>
