@@ -12,12 +12,6 @@ namespace RacsNet.Tests
     /// </summary>
     public class CommandTests
     {
-        private static void AssertWrites(SimulatedObject deviceObject, params string[] expected)
-        {
-            Assert.True(Rig.WaitUntil(() => deviceObject.Writes.Count >= expected.Length), string.Join(", ", deviceObject.Writes));
-            Assert.Equal(expected, deviceObject.Writes);
-        }
-
         [Fact]
         public void DisplayCommands()
         {
@@ -36,7 +30,7 @@ namespace RacsNet.Tests
             rig.Controller.SetDisplayText(a, "Display", text);
             rig.Controller.ClearDisplayText(a, "Display");
 
-            AssertWrites(rig[0]["DSP1"], "$FCFF0000", "$BC0000FF", "$FCFFFFFF|@1Hello", "$FCFFFF00|$BC008000|@2World", "$FCFFFFFF|@3Dark",
+            Rig.AssertWrites(rig[0]["DSP1"], "$FCFF0000", "$BC0000FF", "$FCFFFFFF|@1Hello", "$FCFFFF00|$BC008000|@2World", "$FCFFFFFF|@3Dark",
                 "@1" + new string('x', 60) + "|@2" + new string('y', 60), "@3end", "$CLS");
         }
 
@@ -52,7 +46,7 @@ namespace RacsNet.Tests
             rig.Controller.Deny("127.0.1.20", "Buzzer");
             rig.Controller.Continue("127.0.1.20", "Buzzer");
 
-            AssertWrites(rig[0]["OUT1"], "BUZZ:1:3", "BUZZ:2:1", "OK", "ERROR", "DENY", "CONTINUE");
+            Rig.AssertWrites(rig[0]["OUT1"], "BUZZ:1:3", "BUZZ:2:1", "OK", "ERROR", "DENY", "CONTINUE");
         }
 
         [Fact]
@@ -66,7 +60,7 @@ namespace RacsNet.Tests
             rig.Controller.SwitchOffLed("127.0.1.30", "Led");
             rig.Controller.StartPulse("127.0.1.30", "Lock");
 
-            AssertWrites(rig[0]["OUT2"], "PULSING", "0", "1/00000002", "0");
+            Rig.AssertWrites(rig[0]["OUT2"], "PULSING", "0", "1/00000002", "0");
             Assert.True(Rig.WaitUntil(() => Rig.Logged("Object not found: LED Lock. DeviceAddress: 127.0.1.30").Any()));
             Assert.Empty(rig[0]["OUT3"].Writes);
         }
@@ -80,7 +74,7 @@ namespace RacsNet.Tests
             rig.Controller.SwitchOn("127.0.1.40", "Lock");
             rig.Controller.SwitchOff("127.0.1.40", "Lock");
 
-            AssertWrites(rig[0]["OUT3"], "5:5/00000002", "1/00000001", "0");
+            Rig.AssertWrites(rig[0]["OUT3"], "5:5/00000002", "1/00000001", "0");
         }
 
         [Fact]
@@ -103,7 +97,7 @@ namespace RacsNet.Tests
             rig.Controller.Ok("127.0.1.60", "No such buzzer");
             rig.Controller.SwitchOff("127.0.1.60", "Lock");
 
-            AssertWrites(rig[0]["OUT3"], "0");
+            Rig.AssertWrites(rig[0]["OUT3"], "0");
             Assert.NotEmpty(Rig.Logged("Output switch off. Device is disconneced. DeviceAddress: 127.0.1.69."));
             Assert.NotEmpty(Rig.Logged("Buzz (ok). Object not found: Buzzer No such buzzer. DeviceAddress: 127.0.1.60."));
             Assert.All(rig[0].Objects, o => Assert.True(o.Writes.Count == (o.Name == "OUT3" ? 1 : 0)));

@@ -49,12 +49,6 @@ namespace RacsNet.Tests
     /// </summary>
     public class ControllerTests
     {
-        private static void AssertWrites(SimulatedObject deviceObject, params string[] expected)
-        {
-            Assert.True(Rig.WaitUntil(() => deviceObject.Writes.Count >= expected.Length), string.Join(", ", deviceObject.Writes));
-            Assert.Equal(expected, deviceObject.Writes);
-        }
-
         private static TestTerminal Terminal(Rig rig)
         {
             var address = rig[0].Address;
@@ -122,7 +116,7 @@ namespace RacsNet.Tests
 
             terminal.OnNetworkReady();
 
-            AssertWrites(rig[0]["DSP1"],
+            Rig.AssertWrites(rig[0]["DSP1"],
                 "$FCFFFFFF|$BC1E90FF|@1Weryfikacja|$FCFFFFFF|$BC1E90FF|@2licencji|@3W trakcie|@4",
                 "$FCFFFFFF|$BC1E90FF|@1Weryfikacja|$FCFFFFFF|$BC1E90FF|@2licencji|$FCFF0000|@3Błąd|@4");
             Assert.Empty(((TestTerminal.LicenseCheckState)terminal.LicenseCheck).Events);
@@ -140,7 +134,7 @@ namespace RacsNet.Tests
             terminal.OnDeviceConnectionRestored();
             Assert.Same(terminal.LicenseCheck, terminal.CurrentState);
 
-            AssertWrites(rig[0]["OUT2"], "0", "0");
+            Rig.AssertWrites(rig[0]["OUT2"], "0", "0");
         }
 
         [Fact]
@@ -177,8 +171,8 @@ namespace RacsNet.Tests
             terminal.SwitchOnLedError();
             terminal.SwitchOffLedError();
 
-            AssertWrites(rig[0]["OUT1"], "BUZZ:1:2", "ERROR", "OK", "DENY", "CONTINUE");
-            AssertWrites(rig[0]["OUT2"], "PULSING", "0", "1/00000002", "0", "1/00000002", "0");
+            Rig.AssertWrites(rig[0]["OUT1"], "BUZZ:1:2", "ERROR", "OK", "DENY", "CONTINUE");
+            Rig.AssertWrites(rig[0]["OUT2"], "PULSING", "0", "1/00000002", "0", "1/00000002", "0");
         }
 
         [Fact]
@@ -188,7 +182,7 @@ namespace RacsNet.Tests
             var terminal = Terminal(rig);
 
             terminal.SwitchOnOutputs(7);
-            AssertWrites(rig[0]["OUT3"], "A/00000001", "B/00000002");
+            Rig.AssertWrites(rig[0]["OUT3"], "A/00000001", "B/00000002");
             terminal.SwitchOffOutputs(7);
             Assert.True(Rig.WaitUntil(() => rig[0]["OUT3"].Writes.Count == 3));
             Thread.Sleep(300);
@@ -219,7 +213,7 @@ namespace RacsNet.Tests
             terminal.StartPulseLedProcessing();
             rig.Controller.SwitchOff("127.0.3.100", "Lock");
 
-            AssertWrites(rig[0]["OUT3"], "0");
+            Rig.AssertWrites(rig[0]["OUT3"], "0");
             Assert.All(rig[0].Objects.Where(o => o.Name != "OUT3"), o => Assert.Empty(o.Writes));
         }
     }

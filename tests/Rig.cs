@@ -9,6 +9,7 @@ using Dratara.Racs.Domain.MainModule.Entities;
 using NLog;
 using NLog.Targets;
 using Stubs;
+using Xunit;
 
 namespace RacsNet.Tests
 {
@@ -80,6 +81,15 @@ namespace RacsNet.Tests
         }
 
         public static bool WaitUntil(Func<bool> condition, int milliseconds = 10000) => SpinWait.SpinUntil(condition, milliseconds);
+
+        /// <summary>
+        /// Waits until the object received as many writes as expected, then checks them in order.
+        /// </summary>
+        public static void AssertWrites(SimulatedObject deviceObject, params string[] expected)
+        {
+            Assert.True(WaitUntil(() => deviceObject.Writes.Count >= expected.Length), string.Join(", ", deviceObject.Writes));
+            Assert.Equal(expected, deviceObject.Writes);
+        }
 
         public static IList<string> Logged(string text) => Log.Logs.ToArray().Where(line => line.Contains(text)).ToList();
 
