@@ -56,7 +56,7 @@ namespace Dratara.Infrastructure.Communication.Epso3Net.Views
 
         private bool Answers
         {
-            get { return _isConnected && Device != null && Device.Online; }
+            get { return _isConnected && Device?.Online == true; }
         }
 
         /// <summary>
