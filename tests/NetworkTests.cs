@@ -165,6 +165,7 @@ namespace RacsNet.Tests
         {
             public readonly ManualResetEventSlim Started = new ManualResetEventSlim();
             public readonly ManualResetEventSlim Ended = new ManualResetEventSlim();
+            public Thread LoopThread;
 
             public ProbeMonitor(IRacsDatabase database) : base(database)
             {
@@ -174,6 +175,7 @@ namespace RacsNet.Tests
 
             protected override void CheckDeviceListChanges(CancellationToken cancellationToken)
             {
+                LoopThread = Thread.CurrentThread;
                 Started.Set();
                 base.CheckDeviceListChanges(cancellationToken);
                 Ended.Set();
@@ -199,6 +201,8 @@ namespace RacsNet.Tests
 
             monitor.Start();
             Assert.True(monitor.Started.Wait(5000));
+            // Stop only once the loop blocks in its wait, or it would see the cancel before its first pass.
+            Assert.True(SpinWait.SpinUntil(() => (monitor.LoopThread.ThreadState & ThreadState.WaitSleepJoin) != 0, 5000));
             monitor.Stop();
             Assert.False(monitor.Ended.Wait(500));
             ProbeMonitor.Signal();
