@@ -54,9 +54,16 @@ namespace Dratara.Infrastructure.Communication.Epso3Net.Views
             get { return SimulatedDevices.Find(_connectionParameters.IPAddress); }
         }
 
-        private bool Answers
+        /// <summary>
+        /// The device while this view is connected to it and it is online; otherwise null.
+        /// </summary>
+        private SimulatedDevice AnsweringDevice
         {
-            get { return _isConnected && Device?.Online == true; }
+            get
+            {
+                var device = Device;
+                return _isConnected && device?.Online == true ? device : null;
+            }
         }
 
         /// <summary>
@@ -120,25 +127,27 @@ namespace Dratara.Infrastructure.Communication.Epso3Net.Views
 
         public bool ReadObjectProperty(int objectIndex, string property, out string value)
         {
-            if (!Answers)
+            var device = AnsweringDevice;
+            if (device == null)
             {
                 value = NoAnswer();
                 return false;
             }
-            value = Device.Read(objectIndex, property);
+            value = device.Read(objectIndex, property);
             return true;
         }
 
         public bool SetObjectProperty(int objectIndex, string property, ref string value)
         {
             var handle = ++_lastHandle;
-            if (!Answers)
+            var device = AnsweringDevice;
+            if (device == null)
             {
                 value = NoAnswer();
                 DataSendingFailed?.Invoke(handle, ERROR_NO_ANSWER);
                 return false;
             }
-            Device.Write(objectIndex, property, value);
+            device.Write(objectIndex, property, value);
             DataSendingSucceeded?.Invoke(handle);
             return true;
         }
