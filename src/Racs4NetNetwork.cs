@@ -37,6 +37,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         private object _initializationLock = new object();
         private object _deviceListLock = new object();
         private object _socketCreationLock = new object();
+        private object _discoveryStatusLock = new object();
         private readonly List<string> _discoveredObjectsNames = new List<string>();
         private int _totalObjectsCount;
         private int _discoveredObjectsCount;
@@ -255,19 +256,23 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         private void EpsoDeviceDeviceObjectDiscovered(string objectName)
         {
             // Runs on a pool thread, so DiscoveryProgressChanged subscribers are called off the
-            // caller's thread.
+            // caller's thread. Several of these run at once, so the names and the count are
+            // changed and read under a lock.
             Task.Factory.StartNew(() =>
             {
-                if (!_discoveredObjectsNames.Contains(objectName))
-                {
-                    _discoveredObjectsNames.Add(objectName);
-                    _discoveredObjectsCount++;
-                }
-
                 var progress = 0;
-                if (_totalObjectsCount > 0)
+                lock (_discoveryStatusLock)
                 {
-                    progress = 100 * _discoveredObjectsCount / _totalObjectsCount;
+                    if (!_discoveredObjectsNames.Contains(objectName))
+                    {
+                        _discoveredObjectsNames.Add(objectName);
+                        _discoveredObjectsCount++;
+                    }
+
+                    if (_totalObjectsCount > 0)
+                    {
+                        progress = 100 * _discoveredObjectsCount / _totalObjectsCount;
+                    }
                 }
                 DiscoveryProgressChanged?.Invoke(progress);
             });
@@ -303,8 +308,11 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
         private void ClearDiscoveryStatus()
         {
-            _discoveredObjectsCount = 0;
-            _discoveredObjectsNames.Clear();
+            lock (_discoveryStatusLock)
+            {
+                _discoveredObjectsCount = 0;
+                _discoveredObjectsNames.Clear();
+            }
         }
 
         /// <summary>

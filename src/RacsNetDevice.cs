@@ -234,8 +234,8 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                     _epsoDevice.Connect();
                 }
 
-                // The handler is added on every call and never removed, so repeated calls report
-                // each discovered object several times.
+                // The handler is removed again in finally, so each call reports every discovered
+                // object once.
                 _epsoDevice.ObjectDiscovered += EpsoDeviceObjectDiscovered;
 
                 _epsoDevice.Update();
@@ -250,6 +250,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             }
             finally
             {
+                _epsoDevice.ObjectDiscovered -= EpsoDeviceObjectDiscovered;
                 // Uses the value captured before the try, so a device that was already connected
                 // is never disconnected here.
                 if (!firstConnected)

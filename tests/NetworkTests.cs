@@ -56,7 +56,9 @@ namespace RacsNet.Tests
         {
             using var rig = new Rig("127.0.0.20");
             var progress = new ConcurrentQueue<int>();
-            rig.Network.DiscoveryProgressChanged += progress.Enqueue;
+            // A subscriber that takes a moment, on enough pool threads, has many reports run at once.
+            ThreadPool.SetMinThreads(8, 8);
+            rig.Network.DiscoveryProgressChanged += p => { progress.Enqueue(p); Thread.Sleep(1); };
 
             var data = rig.Network.DiscoveryDevice("127.0.0.20", Rig.Port, Rig.Key, 1000);
 
@@ -68,8 +70,20 @@ namespace RacsNet.Tests
             Assert.True(Rig.WaitUntil(() => progress.Contains(100)));
 
             var attached = rig.Network.FindDevice("127.0.0.20");
+            var reported = new List<string>();
+            attached.DeviceObjectDiscovered += reported.Add;
             Assert.Equal(8, rig.Network.DiscoveryDevice("127.0.0.20", Rig.Port, Rig.Key, 1000).DeviceObjects.Count);
             Assert.Same(attached, Assert.Single(rig.Network.Devices));
+            Assert.Equal(8, reported.Count);
+
+            // Each of many objects counts once towards the progress.
+            Assert.True(Rig.WaitUntil(() => progress.Count == 16));
+            progress.Clear();
+            rig.Devices.Add(SimulatedDevices.Register(new SimulatedDevice("127.0.0.23", Rig.Port, Rig.Key,
+                Enumerable.Range(1, 2000).Select(i => new SimulatedObject(i, "IN" + i, "Input " + i, "30", "00000000")).ToArray())));
+            rig.Network.DiscoveryDevice("127.0.0.23", Rig.Port, Rig.Key, 1000);
+            Assert.True(Rig.WaitUntil(() => progress.Count == 2000));
+            Assert.Equal(Enumerable.Range(1, 2000).Select(i => 100 * i / 2000), progress.OrderBy(p => p));
 
             rig.Device("127.0.0.21");
             Assert.Throws<DeviceConnectionException>(() => rig.Network.DiscoveryDevice("127.0.0.21", Rig.Port, "wrong key", 1000));
