@@ -35,7 +35,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
         /// <summary>
         /// After this many send failures in a row the device is treated as lost; any successful
-        /// send resets the count to zero.
+        /// send or connect resets the count to zero.
         /// </summary>
         private const int NUMBER_OF_FAIL_CAUSED_CONNECTION_LOST = 5;
 
@@ -126,9 +126,13 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
             if (_isConnected)
             {
+                _failedDataSendingCount = 0;
                 _epsoDevice.UpdateDevice();
-                // Each successful call attaches the handlers again; calling Connect twice without
-                // Disconnect delivers every callback twice.
+                // Handlers are removed before they are attached, so calling Connect twice without
+                // Disconnect delivers every callback once.
+                _epsoDevice.OnObjectPropertyChanged -= OnObjectPropertyChanged;
+                _epsoDevice.DataSendingFailed -= EpsoDeviceDataSendingFailed;
+                _epsoDevice.DataSendingSucceeded -= EpsoDeviceDataSendingSucceeded;
                 _epsoDevice.OnObjectPropertyChanged += OnObjectPropertyChanged;
                 _epsoDevice.DataSendingFailed += EpsoDeviceDataSendingFailed;
                 _epsoDevice.DataSendingSucceeded += EpsoDeviceDataSendingSucceeded;
@@ -143,7 +147,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             _failedDataSendingCount++;
 
             // Uses >= so that further failures after the fifth raise the lost event again, once
-            // per failure, until a success resets the count.
+            // per failure, until a success or a connect resets the count.
             if (_failedDataSendingCount >= NUMBER_OF_FAIL_CAUSED_CONNECTION_LOST)
             {
                 DeviceConnectionLost();

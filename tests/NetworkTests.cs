@@ -128,6 +128,12 @@ namespace RacsNet.Tests
 
             rig[0].Online = true;
             Assert.True(Rig.WaitUntil(() => restored.Contains("127.0.0.40")));
+
+            // Connected again, the lost device counts its failures from none.
+            Assert.True(device.Connect());
+            rig[0].Online = false;
+            output.SwitchOff();
+            Assert.True(device.IsConnected());
         }
 
         [Fact]
