@@ -128,9 +128,16 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                         }, cancellationToken));
                     }
 
-                    // A failure in any attempt throws here, skipping removal and the delay, so the
-                    // next cycle starts immediately.
-                    await Task.WhenAll(tasks.ToArray());
+                    // A failure in any attempt is logged here, so the addresses that reconnected
+                    // are still removed and the delay still runs.
+                    try
+                    {
+                        await Task.WhenAll(tasks.ToArray());
+                    }
+                    catch (Exception exception) when (!(exception is OperationCanceledException))
+                    {
+                        _logger.Error(exception.Message);
+                    }
 
                     // Only addresses that reconnected are removed; Remove drops one occurrence, so
                     // an address added twice stays listed once more.

@@ -137,15 +137,19 @@ namespace RacsNet.Tests
         }
 
         [Fact]
-        public void RestoreReconnectsFromTheRecordAndKeepsAnAddressWithoutOneListed()
+        public void RestoreReconnectsFromTheRecordAndKeepsAnAddressWithoutOneListedOrWhoseAttemptFails()
         {
             using var rig = new Rig("127.0.0.50", "127.0.0.51");
             var unrecorded = rig.Device("127.0.0.52");
-            rig[0].Online = rig[1].Online = unrecorded.Online = false;
+            var failing = rig.Device("127.0.0.53");
+            var badRecord = failing.ToRecord();
+            badRecord.Objects[0].Name = "XYZ1";
+            rig.Database.Add(1, badRecord);
+            rig[0].Online = rig[1].Online = unrecorded.Online = failing.Online = false;
             var restored = Restored(rig.Network);
-            rig.Network.Initialize(rig.Database.GetDevices(1).Append(unrecorded.ToRecord()).ToList());
+            rig.Network.Initialize(new[] { rig.Database.GetDevice("127.0.0.50"), rig.Database.GetDevice("127.0.0.51"), unrecorded.ToRecord(), failing.ToRecord() });
 
-            rig[1].Online = unrecorded.Online = true;
+            rig[1].Online = unrecorded.Online = failing.Online = true;
             Assert.True(Rig.WaitUntil(() => restored.Contains("127.0.0.51")));
             var device = rig.Network.FindDevice("127.0.0.51");
             Assert.True(device.IsConnected());
@@ -155,6 +159,7 @@ namespace RacsNet.Tests
             rig.Database.Add(1, unrecorded.ToRecord());
             Assert.True(Rig.WaitUntil(() => restored.Contains("127.0.0.52")));
             Assert.DoesNotContain("127.0.0.50", restored);
+            Assert.Equal(new[] { "127.0.0.51", "127.0.0.52" }, restored);
         }
 
         [Fact]
