@@ -44,12 +44,13 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         {
             _network = network;
             _cancellationSource = new CancellationTokenSource();
+            var cancellationToken = _cancellationSource.Token;
 
             // LongRunning gives the loop its own thread, but the method is async void, so the task
             // finishes at its first await and its exceptions do not reach the task.
             Task.Factory.StartNew(() => 
-                ConnectionRestoringTask(_cancellationSource.Token), 
-                _cancellationSource.Token, 
+                ConnectionRestoringTask(cancellationToken), 
+                cancellationToken, 
                 TaskCreationOptions.LongRunning, 
                 TaskScheduler.Current);
 
@@ -57,8 +58,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         }
 
         /// <summary>
-        /// Safe to call before Run; a second Stop calls Cancel on a disposed source and throws
-        /// ObjectDisposedException.
+        /// Safe to call before Run, and a second Stop does nothing.
         /// </summary>
         public bool Stop()
         {
@@ -66,6 +66,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             {
                 _cancellationSource.Cancel();
                 _cancellationSource.Dispose();
+                _cancellationSource = null;
             }
 
             return true;

@@ -11,7 +11,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
     /// </summary>
     public abstract class RacsNetDeviceListListMonitorSubject : IRacsNetDeviceListMonitor
     {
-        private static CancellationTokenSource _cancellationSource;
+        private CancellationTokenSource _cancellationSource;
         /// <summary>
         /// Static, so every monitor subclass in the process shares this one event. A single set
         /// wakes only one waiting loop.
@@ -23,26 +23,27 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
         public void Start()
         {
-            // Static field, so each Start replaces the source that Stop would cancel for every
-            // instance.
+            // Each instance has its own source, so Stop cancels only this monitor's loop.
             _cancellationSource = new CancellationTokenSource();
+            var cancellationToken = _cancellationSource.Token;
 
             // LongRunning asks for a dedicated thread, because the loop blocks for its whole
             // lifetime. The same token is passed so a task cancelled before it runs never starts.
             Task.Factory.StartNew(
-                () => CheckDeviceListChanges(_cancellationSource.Token),
-                _cancellationSource.Token,
+                () => CheckDeviceListChanges(cancellationToken),
+                cancellationToken,
                 TaskCreationOptions.LongRunning,
                 TaskScheduler.Current);
         }
 
         public void Stop()
         {
-            // Stop before any Start does nothing.
+            // Stop before any Start, or a second Stop, does nothing.
             if (_cancellationSource != null)
             {
                 _cancellationSource.Cancel();
                 _cancellationSource.Dispose();
+                _cancellationSource = null;
             }
         }
 

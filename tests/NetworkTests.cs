@@ -224,15 +224,20 @@ namespace RacsNet.Tests
             Assert.Empty(rig.Network.Devices);
             Assert.Equal(new[] { "attach 127.0.0.70", "remove 127.0.0.70" }, observer.Calls);
 
+            // Two monitors run at once, and each Stop ends its own loop.
+            var other = new ProbeMonitor(rig.Database);
             monitor.Start();
-            Assert.True(monitor.Started.Wait(5000));
-            // Stop only once the loop blocks in its wait, or it would see the cancel before its first pass.
-            Assert.True(SpinWait.SpinUntil(() => (monitor.LoopThread.ThreadState & ThreadState.WaitSleepJoin) != 0, 5000));
+            other.Start();
+            Assert.True(monitor.Started.Wait(5000) && other.Started.Wait(5000));
+            // Stop only once the loops block in their wait, or they would see the cancel before their first pass.
+            Assert.True(SpinWait.SpinUntil(() => (monitor.LoopThread.ThreadState & other.LoopThread.ThreadState & ThreadState.WaitSleepJoin) != 0, 5000));
             monitor.Stop();
+            other.Stop();
             Assert.False(monitor.Ended.Wait(500));
             ProbeMonitor.Signal();
-            Assert.False(monitor.Ended.Wait(3000));
-            Assert.True(monitor.Ended.Wait(5000));
+            ProbeMonitor.Signal();
+            Assert.False(monitor.Ended.Wait(3000) || other.Ended.IsSet);
+            Assert.True(monitor.Ended.Wait(5000) && other.Ended.Wait(5000));
         }
     }
 }
