@@ -387,14 +387,18 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             // listening.
             readCommand.Executed += CommandExecuted;
             ExecuteCommand(readCommand);
+            var stopPolling = new CancellationTokenSource();
             var success = Task.Factory.StartNew(() =>
             {
-                while (!_commandResults.ContainsKey(readCommand))
+                while (!_commandResults.ContainsKey(readCommand) && !stopPolling.IsCancellationRequested)
                 {
                     Thread.Sleep(5);
                 }
 
             }).Wait(TimeSpan.FromSeconds(5));
+            // The polling ends with the wait, and a result that comes later is not kept.
+            stopPolling.Cancel();
+            readCommand.Executed -= CommandExecuted;
 
             if (success)
             {
@@ -403,6 +407,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                 return new EpsoInputStatusValue(commandResult.Data);
             }
 
+            _commandResults.TryRemove(readCommand, out _);
             return new EpsoInputStatusValue(string.Empty);
         }
 
