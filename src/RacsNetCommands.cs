@@ -307,9 +307,8 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         #region .ctor
 
         /// <summary>
-        /// The defaults are White text and Black background. Because Display skips a Black
-        /// background, this form sends a text-colour command and the line, but no background
-        /// command.
+        /// The defaults are White text and Black background, so this form sends a text-colour
+        /// command, a background command and the line.
         /// </summary>
         public DisplaySetLineTextCommand(INetwork network, DeviceCommandTarget target, int lineNumber, string text)
             : base(network, target)
@@ -335,8 +334,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         }
 
         /// <summary>
-        /// Passing Color.Black here still sends no background command. Color.Empty as the text
-        /// colour sends no text-colour command.
+        /// Color.Empty as the text or background colour sends no command for that colour.
         /// </summary>
         public DisplaySetLineTextCommand(INetwork network, DeviceCommandTarget target, int lineNumber, string text, Color textColor, Color backColor)
             : this(network, target, lineNumber, text, textColor)

@@ -61,9 +61,9 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                 textBuilder.Append("|");
             }
 
-            // The background is tested against Black, not Empty. Black is never sent, so the
-            // display keeps its current background.
-            if (backColor != Color.Black)
+            // As with the text colour, Color.Empty adds no background command, so the line keeps
+            // whatever background the display already has.
+            if (backColor != Color.Empty)
             {
                 var setColorCommand = DisplayCommands.CreateSetBackColorCommand(backColor);
                 textBuilder.Append(setColorCommand);

@@ -30,7 +30,7 @@ namespace RacsNet.Tests
             rig.Controller.SetDisplayText(a, "Display", text);
             rig.Controller.ClearDisplayText(a, "Display");
 
-            Rig.AssertWrites(rig[0]["DSP1"], "$FCFF0000", "$BC0000FF", "$FCFFFFFF|@1Hello", "$FCFFFF00|$BC008000|@2World", "$FCFFFFFF|@3Dark",
+            Rig.AssertWrites(rig[0]["DSP1"], "$FCFF0000", "$BC0000FF", "$FCFFFFFF|$BC000000|@1Hello", "$FCFFFF00|$BC008000|@2World", "$FCFFFFFF|$BC000000|@3Dark",
                 "@1" + new string('x', 60) + "|@2" + new string('y', 60), "@3end", "$CLS");
         }
 

@@ -74,7 +74,7 @@ namespace RacsNet.Tests
             text.SetLine(3, "Error", DisplayColor.RED, false);
             text.SetLine(1, "Licence", Color.White, Color.DodgerBlue, false);
             text.SetLine(2, "", false);
-            text.SetLine(4, "New", Color.Empty, Color.Black, true);
+            text.SetLine(4, "New", Color.Empty, Color.Empty, true);
 
             Assert.Equal("$FCFFFFFF|$BC1E90FF|@1Licence|@2|$FCFF0000|@3Error|$CLS|@4New", text.ToString());
         }

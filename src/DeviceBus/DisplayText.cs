@@ -39,16 +39,16 @@ namespace Dratara.Infrastructure.Communication.DeviceBus.Objects
 
         public void SetLine(int lineNumber, string text, bool clearDisplay)
         {
-            SetLine(lineNumber, text, Color.Empty, Color.Black, clearDisplay);
+            SetLine(lineNumber, text, Color.Empty, Color.Empty, clearDisplay);
         }
 
         public void SetLine(int lineNumber, string text, Color textColor, bool clearDisplay)
         {
-            SetLine(lineNumber, text, textColor, Color.Black, clearDisplay);
+            SetLine(lineNumber, text, textColor, Color.Empty, clearDisplay);
         }
 
         /// <summary>
-        /// As in Display, Color.Empty sends no text colour and Color.Black no background. With
+        /// As in Display, Color.Empty as either colour sends no command for it. With
         /// clearDisplay the display is cleared before this line is written.
         /// </summary>
         public void SetLine(int lineNumber, string text, Color textColor, Color backColor, bool clearDisplay)
@@ -62,7 +62,7 @@ namespace Dratara.Infrastructure.Communication.DeviceBus.Objects
             {
                 commands.Add(DisplayCommands.CreateSetTextColorCommand(textColor));
             }
-            if (backColor != Color.Black)
+            if (backColor != Color.Empty)
             {
                 commands.Add(DisplayCommands.CreateSetBackColorCommand(backColor));
             }
