@@ -27,7 +27,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                 case DeviceObjectKind.Input:
                     // Only a non-empty "SV" property makes a typed event. Any other property falls
                     // through to the unknown event at the end.
-                    if (args.PropertyName.Equals("SV") && !args.Value.IsNullOrEmpty())
+                    if (args.PropertyName.Equals(DeviceObjectProperty.STATUS_VALUE) && !args.Value.IsNullOrEmpty())
                     {
                         var value = new EpsoInputStatusValue(args.Value);
                         return new RacsNetInputTriggeredEvent(device, epsoDeviceObject, value);
@@ -36,7 +36,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                     break;
                 case DeviceObjectKind.Cdi:
                     // Same "SV" rule as for inputs, parsed as credential data.
-                    if (args.PropertyName.Equals("SV") && !args.Value.IsNullOrEmpty())
+                    if (args.PropertyName.Equals(DeviceObjectProperty.STATUS_VALUE) && !args.Value.IsNullOrEmpty())
                     {
                         var value = new EpsoCredentialDataInputStatusValue(args.Value);
                         return new RacsNetFactorReadEvent(device, epsoDeviceObject, value);
@@ -45,7 +45,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                     break;
                 case DeviceObjectKind.Keypad:
                     // Same "SV" rule, parsed as keypad status.
-                    if (args.PropertyName.Equals("SV") && !args.Value.IsNullOrEmpty())
+                    if (args.PropertyName.Equals(DeviceObjectProperty.STATUS_VALUE) && !args.Value.IsNullOrEmpty())
                     {
                         var value = new EpsoKeypadStatusValue(args.Value);
                         return new RacsNetKeyPressedEvent(device, epsoDeviceObject, value);

@@ -117,7 +117,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             // The value goes by ref and, after a failed write, holds the error text. The sent
             // value is kept aside so both log lines can show it.
             var copyValue = value.Clone().ToString();
-            if (ParentDevice.SetObjectProperty(Info.Index, "SV", ref value))
+            if (ParentDevice.SetObjectProperty(Info.Index, DeviceObjectProperty.STATUS_VALUE, ref value))
             {
                 LogTrace(copyValue);
             }
@@ -187,7 +187,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         private void SetSignal(string epsoValue)
         {
             var signal = epsoValue;
-            if (ParentDevice.SetObjectProperty(Info.Index, "SV", ref epsoValue))
+            if (ParentDevice.SetObjectProperty(Info.Index, DeviceObjectProperty.STATUS_VALUE, ref epsoValue))
             {
                 Logger.Trace("{0}: Buzz success: {1}".FormatWith(this, signal));
             }
@@ -265,7 +265,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
             Logger.Trace("{0}: Start blink: PU".FormatWith(this));
 
-            if (ParentDevice.SetObjectProperty(Info.Index, "SV", ref epsoValue))
+            if (ParentDevice.SetObjectProperty(Info.Index, DeviceObjectProperty.STATUS_VALUE, ref epsoValue))
             {
                 Logger.Trace("{0}: Start blink success: PU".FormatWith(this));
             }
@@ -308,7 +308,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
             // On failure epsoValue is replaced by the error text, and that text is what gets
             // logged.
-            if (ParentDevice.SetObjectProperty(Info.Index, "SV", ref epsoValue))
+            if (ParentDevice.SetObjectProperty(Info.Index, DeviceObjectProperty.STATUS_VALUE, ref epsoValue))
             {
                 Logger.Trace("{0}: Switch on success".FormatWith(this));
             }
@@ -323,7 +323,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             // "0" switches off whatever pattern or priority the last SwitchOn used.
             var epsoValue = "0";
 
-            if (ParentDevice.SetObjectProperty(Info.Index, "SV", ref epsoValue))
+            if (ParentDevice.SetObjectProperty(Info.Index, DeviceObjectProperty.STATUS_VALUE, ref epsoValue))
             {
                 Logger.Trace("{0}: Switch off success".FormatWith(this));
             }

@@ -382,7 +382,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         {
             var readCommand = new ReadObjectPropertyCommand(_network, 
                 new DeviceCommandTarget(addressAndPort, objectDescription), 
-                "SV");
+                DeviceObjectProperty.STATUS_VALUE);
             // The handler is attached before queueing, so a result cannot be raised before it is
             // listening.
             readCommand.Executed += CommandExecuted;
