@@ -207,7 +207,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             var racs4NetManager = new Racs4NetManager("VirtualControllerNetwork", "", new List<string>());
             racs4NetManager.SetSecretKey(bytes);
             var racsIpAddress = GetLocalIPAddress();
-            var racsPort = GetFreeTcpPort();
+            var racsPort = GetFreeUdpPort();
             _logger.Trace("Connecting to device: {0}. Local port is: {1}".FormatWith(deviceAddress, racsPort));
             racs4NetManager.CreateListenSlot(IPAddress.Parse(racsIpAddress), racsPort, false);
             return racs4NetManager;
@@ -225,7 +225,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         /// Picks a random port from 10000 through 65535 that no active UDP listener holds.
         /// Random.Next(count - 1) never returns the last free port.
         /// </summary>
-        private ushort GetFreeTcpPort()
+        private ushort GetFreeUdpPort()
         {
             var ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
             IPEndPoint[] activeUdpListeners = ipGlobalProperties.GetActiveUdpListeners();
