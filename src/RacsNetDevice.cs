@@ -9,6 +9,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
     using Dratara.Domain.Common.Entities;
     using Dratara.Infrastructure.Communication.Epso;
+    using Dratara.Infrastructure.Communication.Epso3Net.Core.Communication.Implementation;
     using Dratara.Infrastructure.Communication.Epso3Net.Views;
     using Dratara.Infrastructure.Communication.Racs4Net;
     using Dratara.Infrastructure.Utils.Extensions;
@@ -88,7 +89,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         {
             get
             {
-                return ((this._epsoDevice.ConnectionParameters as Communication.Epso3Net.Core.Communication.Implementation.Racs4NetConnectionParameters)).IPAddress;
+                return (_epsoDevice.ConnectionParameters as Racs4NetConnectionParameters).IPAddress;
             }
         }
 
@@ -96,7 +97,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         {
             get
             {
-                return ((this._epsoDevice.ConnectionParameters as Communication.Epso3Net.Core.Communication.Implementation.Racs4NetConnectionParameters)).Port;
+                return (_epsoDevice.ConnectionParameters as Racs4NetConnectionParameters).Port;
             }
         }
 
@@ -104,7 +105,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         {
             get
             {
-                return ((this._epsoDevice.ConnectionParameters as Communication.Epso3Net.Core.Communication.Implementation.Racs4NetConnectionParameters)).CommunicationPassword;
+                return (_epsoDevice.ConnectionParameters as Racs4NetConnectionParameters).CommunicationPassword;
             }
         }
 
@@ -112,7 +113,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         {
             get
             {
-                return (this._epsoDevice.ConnectionParameters as Communication.Epso3Net.Core.Communication.Implementation.Racs4NetConnectionParameters).CommunicationTimeout;
+                return (_epsoDevice.ConnectionParameters as Racs4NetConnectionParameters).CommunicationTimeout;
             }
         }
         
@@ -348,7 +349,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             {
                 _logger.Trace(">>>> Object initialized: Name: {0}; Index: {1}. Type: {2}. Default function: {3}".FormatWith
                     (o.Name, o.Index, o.Type, o.DefaultFunction.ToString()));
-                var obj = new Communication.Epso3Net.Views.GenericObjectView(Communication.Epso3Net.Views.ObjectClass.Parse(o.Name), o.Index)
+                var obj = new GenericObjectView(ObjectClass.Parse(o.Name), o.Index)
                     {
                     Name = o.Name,
                     Description = o.Description,
@@ -368,7 +369,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             {
                 _logger.Trace(">>>> Object initialized: Name: {0}; Index: {1}. Type: {2}. Default function: {3}".FormatWith
                     (o.Info.Name, o.Info.Index, o.Info.Type, o.Info.DefaultFunction.ToString()));
-                var obj = new Communication.Epso3Net.Views.GenericObjectView(Communication.Epso3Net.Views.ObjectClass.Parse(o.Info.Name), o.Info.Index)
+                var obj = new GenericObjectView(ObjectClass.Parse(o.Info.Name), o.Info.Index)
                 {
                     Name = o.Info.Name,
                     Description = o.Info.Description,
@@ -387,7 +388,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             get
             {
                 return (
-                        from o in _epsoDevice.Objects.Where(obj => obj.ClassCode == Communication.Epso3Net.Views.ObjectClassCode.CLS_DISPLAY).ToList()
+                        from o in _epsoDevice.Objects.Where(obj => obj.ClassCode == ObjectClassCode.CLS_DISPLAY).ToList()
                         select new Display(o, _epsoDevice)).ToList();
             }
         }
@@ -399,10 +400,10 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                 // An output whose default function is a buzzer becomes a Buzzer and every other
                 // one an Output, so each output appears exactly once.
                 return (
-                        from o in _epsoDevice.Objects.Where(obj => obj.ClassCode == Communication.Epso3Net.Views.ObjectClassCode.CLS_OUTPUT).ToList()
+                        from o in _epsoDevice.Objects.Where(obj => obj.ClassCode == ObjectClassCode.CLS_OUTPUT).ToList()
                         select !new EpsoObjectFunction(o.DefaultFunction).IsBuzzer() ?
-                                (IOutput)new Output(o, _epsoDevice) :
-                                (IOutput)new Buzzer(o, _epsoDevice)
+                                new Output(o, _epsoDevice) :
+                                new Buzzer(o, _epsoDevice)
                                ).ToList();
             }
         }
@@ -416,9 +417,9 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             {
                 return (
                         from o in _epsoDevice.Objects.Where(
-                            obj => obj.ClassCode == Communication.Epso3Net.Views.ObjectClassCode.CLS_OUTPUT &&
+                            obj => obj.ClassCode == ObjectClassCode.CLS_OUTPUT &&
                                    new EpsoObjectFunction(obj.DefaultFunction).IsLed()).ToList()
-                        select new Led(o, _epsoDevice) as ILed).ToList();
+                        select new Led(o, _epsoDevice)).ToList();
             }
         }
 

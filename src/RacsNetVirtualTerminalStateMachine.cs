@@ -52,23 +52,22 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         #region Events
 
         /// <summary>
-        /// The event methods forward to the current state by cast. A state lacking
-        /// IRacsNetVirtualTerminalEvents throws InvalidCastException, and a null state throws
-        /// NullReferenceException.
+        /// The event methods forward to the current state. A null state, or one that is not an
+        /// IRacsNetVirtualTerminalState, throws NullReferenceException.
         /// </summary>
         public void OnFactorRead(EpsoCredentialDataInputStatusValue value)
         {
-            ((IRacsNetVirtualTerminalEvents)CurrentState).OnFactorRead(value);
+            CurrentState.OnFactorRead(value);
         }
 
         public void OnKeyPressed(EpsoKeypadStatusValue value)
         {
-            ((IRacsNetVirtualTerminalEvents)CurrentState).OnKeyPressed(value);
+            CurrentState.OnKeyPressed(value);
         }
 
         public void OnInputTriggered(RacsNetInputTriggeredEvent ev)
         {
-            ((IRacsNetVirtualTerminalEvents)CurrentState).OnInputTriggered(ev);
+            CurrentState.OnInputTriggered(ev);
         }
 
         #endregion
