@@ -26,9 +26,8 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         {
             get
             {
-                var info = new DeviceObjectInfo(DeviceObjectKindParser.ObjectKindFromEpsoClass(InnerObject.ClassCode),
+                return new DeviceObjectInfo(DeviceObjectKindParser.ObjectKindFromEpsoClass(InnerObject.ClassCode),
                     InnerObject.ObjectType, InnerObject.Index, InnerObject.Name, InnerObject.Description, InnerObject.Comment, new EpsoObjectFunction(InnerObject.DefaultFunction), InnerObject.StatVal);
-                return info;
             }
         }
 

@@ -293,7 +293,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
         private DeviceObjectData FromEpsoDeviceObject(IEpsoDeviceObject epsoDeviceObject)
         {
-            var objectData = new DeviceObjectData()
+            return new DeviceObjectData()
             {
                 Comment = epsoDeviceObject.Info.Comment,
                 DefaultFunction = epsoDeviceObject.Info.DefaultFunction.FunctionAndLocation,
@@ -303,7 +303,6 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                 ObjectKind = (byte)epsoDeviceObject.Info.Kind,
                 Type = int.Parse(epsoDeviceObject.Info.Type, System.Globalization.NumberStyles.HexNumber)
             };
-            return objectData;
         }
 
         private void ClearDiscoveryStatus()

@@ -25,8 +25,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
         public void SetLineText(int lineNumber, string text)
         {
-            var epsoValue = "@{0}{1}".FormatWith(lineNumber, text);
-            SetObjectProperty(epsoValue);
+            SetObjectProperty("@{0}{1}".FormatWith(lineNumber, text));
         }
 
         public void SetLineText(int lineNumber, string text, Color textColor)
@@ -37,17 +36,13 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             // display already has.
             if (textColor != Color.Empty)
             {
-                var setColorCommand = DisplayCommands.CreateSetTextColorCommand(textColor);
-                textBuilder.Append(setColorCommand);
+                textBuilder.Append(DisplayCommands.CreateSetTextColorCommand(textColor));
                 textBuilder.Append("|");
             }
 
-            var epsoValue = "@{0}{1}".FormatWith(lineNumber, text);
-            textBuilder.Append(epsoValue);
+            textBuilder.Append("@{0}{1}".FormatWith(lineNumber, text));
 
-            var epsoStr = textBuilder.ToString();
-
-            SetObjectProperty(epsoStr);
+            SetObjectProperty(textBuilder.ToString());
         }
 
         public void SetLineText(int lineNumber, string text, Color textColor, Color backColor)
@@ -56,8 +51,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
 
             if (textColor != Color.Empty)
             {
-                var setColorCommand = DisplayCommands.CreateSetTextColorCommand(textColor);
-                textBuilder.Append(setColorCommand);
+                textBuilder.Append(DisplayCommands.CreateSetTextColorCommand(textColor));
                 textBuilder.Append("|");
             }
 
@@ -65,35 +59,28 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
             // whatever background the display already has.
             if (backColor != Color.Empty)
             {
-                var setColorCommand = DisplayCommands.CreateSetBackColorCommand(backColor);
-                textBuilder.Append(setColorCommand);
+                textBuilder.Append(DisplayCommands.CreateSetBackColorCommand(backColor));
                 textBuilder.Append("|");
             }
 
-            var epsoValue = "@{0}{1}".FormatWith(lineNumber, text);
-            textBuilder.Append(epsoValue);
+            textBuilder.Append("@{0}{1}".FormatWith(lineNumber, text));
 
-            var epsoStr = textBuilder.ToString();
-
-            SetObjectProperty(epsoStr);
+            SetObjectProperty(textBuilder.ToString());
         }
 
         public void SetTextColor(Color color)
         {
-            var epsoValue = DisplayCommands.CreateSetTextColorCommand(color);
-            SetObjectProperty(epsoValue);
+            SetObjectProperty(DisplayCommands.CreateSetTextColorCommand(color));
         }
 
         public void SetBackColor(Color color)
         {
-            var epsoValue = DisplayCommands.CreateSetBackColorCommand(color);
-            SetObjectProperty(epsoValue);
+            SetObjectProperty(DisplayCommands.CreateSetBackColorCommand(color));
         }
 
         public void ClearText()
         {
-            var epsoValue = DisplayCommands.CreateClearTextCommand();
-            SetObjectProperty(epsoValue);
+            SetObjectProperty(DisplayCommands.CreateClearTextCommand());
         }
 
         public void SetText(DisplayText text)
@@ -116,7 +103,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
         {
             // The value goes by ref and, after a failed write, holds the error text. The sent
             // value is kept aside so both log lines can show it.
-            var copyValue = value.Clone().ToString();
+            var copyValue = value;
             if (ParentDevice.SetObjectProperty(Info.Index, DeviceObjectProperty.STATUS_VALUE, ref value))
             {
                 LogTrace(copyValue);

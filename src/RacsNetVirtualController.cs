@@ -139,8 +139,7 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                         case DeviceObjectEventType.FactorRead:
                             // If the event's class does not match its EventType, `as` gives null
                             // and the handler's failure is caught and logged below.
-                            var factorReadEvent = ev as RacsNetFactorReadEvent;
-                            OnFactorRead(factorReadEvent);
+                            OnFactorRead(ev as RacsNetFactorReadEvent);
                             break;
                         case DeviceObjectEventType.InputTriggered:
                             var valueChanged = false;
@@ -165,13 +164,11 @@ namespace Dratara.Infrastructure.VirtualController.RacsNet
                             }
                             if (valueChanged)
                             {
-                                var inputTriggeredEvent = ev as RacsNetInputTriggeredEvent;
-                                OnInputTriggered(inputTriggeredEvent);
+                                OnInputTriggered(ev as RacsNetInputTriggeredEvent);
                             }
                             break;
                         case DeviceObjectEventType.KeyPressed:
-                            var keyPressedEvent = ev as RacsNetKeyPressedEvent;
-                            OnKeyPressedEvent(keyPressedEvent);
+                            OnKeyPressedEvent(ev as RacsNetKeyPressedEvent);
                             break;
                         // These types are accepted and ignored. Any other type throws, and the
                         // catch logs it.
