@@ -53,7 +53,7 @@ namespace RacsNet.Tests
             new SettingsConfigurationManager(new Dictionary<string, string> { { "VirtualControllerLocalIPAddress", "127.0.0.1" } });
 
         /// <summary>
-        /// Registers a device with one object of each kind that the jobs use.
+        /// Registers a device with one object of each kind that the tests use.
         /// </summary>
         public SimulatedDevice Device(string address)
         {
